@@ -1,0 +1,18 @@
+namespace Presentation
+{
+	public partial class Resource
+	{
+
+		public partial class Style
+		{
+			static Style()
+			{
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Style()
+			{
+			}
+		}
+	}
+}
