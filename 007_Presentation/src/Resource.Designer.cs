@@ -9,6 +9,28 @@ namespace Presentation {
 		static Resource() {
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
+
+		public partial class String {
+			
+			static String() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private String() {
+			}
+		}
+
+		public partial class Style
+		{
+			static Style()
+			{
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Style()
+			{
+			}
+		}
 	}
 }
 #pragma warning restore 1591
