@@ -1,11 +1,32 @@
 // Starts the server and device stand-ins by name: dotnet run --project stubs -- NAME ...
 using System;
+using System.Linq;
+using System.Threading;
+using Stubs.Servers;
 
 public static class Program
 {
     public static int Main(string[] args)
     {
-        Console.Error.WriteLine("usage: dotnet run --project stubs -- NAME ...");
-        return 1;
+        var options = args.Where(a => a.StartsWith("--")).ToList();
+        var values = args.Where(a => !a.StartsWith("--")).ToList();
+        int Port(int index) => values.Count > index ? int.Parse(values[index]) : 0;
+        switch (values.FirstOrDefault())
+        {
+            case "printer":
+                var printer = new PrinterDevice(Port(1), Console.Out)
+                {
+                    Language = options.Contains("--line-print") || options.Contains("--no-switch") ? "line_print" : "zpl",
+                    SwitchesToZpl = !options.Contains("--no-switch"),
+                    Ready = !options.Contains("--not-ready"),
+                };
+                Console.WriteLine($"printer listening on 127.0.0.1:{printer.Port}");
+                break;
+            default:
+                Console.Error.WriteLine("usage: dotnet run --project stubs -- printer [PORT] [--line-print] [--no-switch] [--not-ready]");
+                return 1;
+        }
+        Thread.Sleep(Timeout.Infinite);
+        return 0;
     }
 }

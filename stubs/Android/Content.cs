@@ -1,0 +1,7 @@
+// Stand-in for the Android platform (host): the application context.
+namespace Android.Content
+{
+    public class Context
+    {
+    }
+}
