@@ -35,6 +35,7 @@ public static class Program
         PrinterBase printer = kind switch
         {
             "epson-bt" => new Infrastructure.Devices.Printer.EpsonEpos.Bluetooth.Printer(new Android.Content.Context(), PrinterModels.TM_M30, PrinterLanguages.Ank),
+            "zebra" => new Infrastructure.Devices.Printer.LinkOS.Internet.Printer(72),
             _ => new Infrastructure.Devices.Printer.EpsonEpos.Internet.Printer(new Android.Content.Context(), PrinterModels.TM_M30, PrinterLanguages.Ank),
         };
         if (!await printer.Connect(address))

@@ -28,7 +28,13 @@ public class EpsonPrinterTests
     {
         Assert.True(await printer.Connect(address));
         Assert.True(await printer.PrintReceipt(Receipt));
-        for (var i = 0; i < 100 && !device.Received.EndsWith("\x1DVB\0"); i++)
+        return Received(device, "\x1DVB\0");
+    }
+
+    /// <summary>What the device has received once it ends with end, or after two seconds.</summary>
+    internal static string Received(PrinterDevice device, string end)
+    {
+        for (var i = 0; i < 100 && !device.Received.EndsWith(end); i++)
         {
             Thread.Sleep(20);
         }

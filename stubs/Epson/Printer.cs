@@ -147,21 +147,8 @@ namespace Epson.Epos2
         /// <summary>The bitmap as a raster image (GS v 0), dark pixels printed.</summary>
         public void AddImage(Bitmap bitmap)
         {
-            var rowBytes = (bitmap.Width + 7) / 8;
+            var raster = Monochrome.Pack(bitmap, out var rowBytes);
             Add(0x1D, 0x76, 0x30, 0, (byte)rowBytes, (byte)(rowBytes >> 8), (byte)bitmap.Height, (byte)(bitmap.Height >> 8));
-            var raster = new byte[rowBytes * bitmap.Height];
-            for (var y = 0; y < bitmap.Height; y++)
-            {
-                for (var x = 0; x < bitmap.Width; x++)
-                {
-                    var p = bitmap.GetPixel(x, y);
-                    var luminance = ((p >> 16 & 0xFF) * 299 + (p >> 8 & 0xFF) * 587 + (p & 0xFF) * 114) / 1000;
-                    if ((p >> 24 & 0xFF) >= 128 && luminance < 128)
-                    {
-                        raster[y * rowBytes + x / 8] |= (byte)(0x80 >> (x % 8));
-                    }
-                }
-            }
             Add(raster);
         }
 

@@ -5,7 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 
 namespace Stubs.Servers
 {
@@ -20,7 +20,7 @@ namespace Stubs.Servers
             this.output = output;
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
-            _ = AcceptAsync();
+            new Thread(Accept) { IsBackground = true }.Start();
         }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -41,24 +41,25 @@ namespace Stubs.Servers
             listener.Stop();
         }
 
-        private async Task AcceptAsync()
+        // Dedicated threads, so that replies never wait for a busy thread pool.
+        private void Accept()
         {
             while (true)
             {
                 TcpClient client;
                 try
                 {
-                    client = await listener.AcceptTcpClientAsync();
+                    client = listener.AcceptTcpClient();
                 }
                 catch (Exception)
                 {
                     return;
                 }
-                _ = ServeAsync(client);
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
 
-        private async Task ServeAsync(TcpClient client)
+        private void Serve(TcpClient client)
         {
             using (client)
             {
@@ -67,7 +68,7 @@ namespace Stubs.Servers
                 int count;
                 try
                 {
-                    while ((count = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
+                    while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
                     {
                         var text = Encoding.Latin1.GetString(buffer, 0, count);
                         lock (received)
@@ -78,8 +79,7 @@ namespace Stubs.Servers
                         var reply = Answer(text);
                         if (reply != null)
                         {
-                            var bytes = Encoding.ASCII.GetBytes(reply);
-                            await stream.WriteAsync(bytes, 0, bytes.Length);
+                            stream.Write(Encoding.ASCII.GetBytes(reply));
                         }
                     }
                 }
