@@ -2,10 +2,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Infrastructure.Devices.Printer.Base;
 using MelriVik.Omni.Domain.DataModel.Base.Printer;
+using MelriVik.Omni.Domain.DataModel.Pos.Replication;
+using MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.LoyaltyContacts;
+using MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Recommendations;
+using MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Replication;
+using MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Terminals;
 using Newtonsoft.Json;
+using Plugin.Settings;
 
 public static class Program
 {
@@ -17,16 +24,46 @@ public static class Program
 
     public static async Task<int> Main(string[] args)
     {
-        switch (string.Join(" ", args[..Math.Min(2, args.Length)]))
+        switch (args.FirstOrDefault())
         {
-            case "print epson-bt":
-            case "print epson-net":
-            case "print zebra":
+            case "print":
                 return await Print(args[1], args[2], args[3]);
+            case "service":
+                return Service(args[1]);
             default:
                 Console.Error.WriteLine("usage: see README.md");
                 return 1;
         }
+    }
+
+    /// <summary>
+    /// The back-office client as the POS uses it: replicate items page by page, look a contact up by card.
+    /// </summary>
+    private static int Service(string serviceUrl)
+    {
+        CrossSettings.Current.AddOrUpdateValue("ServiceUrl", serviceUrl);
+        var replication = new ReplicationRepository();
+        string lastKey = null;
+        ReplItemResponse page;
+        do
+        {
+            page = replication.ReplicateItems("POS", "POS", "S0001", 2, true, lastKey, null);
+            lastKey = page.LastKey;
+            Console.WriteLine($"Items page to key {page.LastKey} of {page.MaxKey} ({page.RecordsRemaining} remaining): " +
+                string.Join(", ", page.Records.Select(item => $"{item.Id} {item.Description}")));
+        }
+        while (page.RecordsRemaining > 0);
+
+        var contact = new LoyaltyContactRepository().ContactGetByCardId("10021", 10);
+        Console.WriteLine($"Card 10021: {contact.Name} <{contact.Email}>");
+        var recommendations = new RecommendationsRepository();
+        if (recommendations.IsActive())
+        {
+            Console.WriteLine("Recommended with 40020: " + string.Join(", ", recommendations.GetRecommendedItemIDList(contact.Id, "S0001", new List<string> { "40020" })));
+        }
+        var terminals = new TerminalRepository();
+        Console.WriteLine($"Registration: '{terminals.Registration("P0001", "device-1", TerminalRepository.AppType.Pos)}', last receipt {terminals.GetLastReceiptID("P0001")}");
+        return 0;
     }
 
     private static async Task<int> Print(string kind, string address, string receiptFile)

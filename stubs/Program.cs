@@ -22,8 +22,13 @@ public static class Program
                 };
                 Console.WriteLine($"printer listening on 127.0.0.1:{printer.Port}");
                 break;
+            case "backoffice":
+                var service = new BackOfficeService(Port(1), values.Count > 2 ? values[2] : BackOfficeService.DefaultDataFile);
+                Console.WriteLine($"back-office service listening on {service.Url}");
+                break;
             default:
-                Console.Error.WriteLine("usage: dotnet run --project stubs -- printer [PORT] [--line-print] [--no-switch] [--not-ready]");
+                Console.Error.WriteLine("usage: dotnet run --project stubs -- printer [PORT] [--line-print] [--no-switch] [--not-ready]\n" +
+                    "       dotnet run --project stubs -- backoffice [PORT] [DATA.json]");
                 return 1;
         }
         Thread.Sleep(Timeout.Infinite);

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using MelriVik.Omni.Domain.DataModel.Pos.Transactions.Serialization;
 
 namespace MelriVik.Omni.Domain.DataModel.Base.Printer
 {
@@ -63,5 +66,29 @@ namespace MelriVik.Omni.Domain.DataModel.Base.Printer
         public int BarcodeWidth { get; set; } = 2;
         public int BarcodeHeight { get; set; } = 80;
         public int BarcodeCharacterPosition { get; set; }
+
+        /// <summary>
+        /// Turns print buffer lines into receipts, one per page. A buffer line's type is the value of
+        /// its PrintLineType (any other is text), a height of 2 or more prints high, a barcode takes
+        /// its system from BCType and its text position from BCPos, and an image line takes
+        /// base64Logo where one is given, else its own text.
+        /// </summary>
+        public static List<List<PrintLine>> ConvertNavToBaseReceipt(List<NavPrintBuffer> buffer, string base64Logo)
+        {
+            return buffer.GroupBy(line => line.PageNo).Select(page => page.Select(line =>
+            {
+                var lineType = Enum.IsDefined(typeof(PrintLineType), line.LineType) ? (PrintLineType)line.LineType : PrintLineType.Text;
+                Enum.TryParse(line.BCType, true, out BarcodeSystem barcodeSystem);
+                return new PrintLine
+                {
+                    LineType = lineType,
+                    Text = line.Text,
+                    FontSize = line.Height >= 2 ? FontSize.High : FontSize.Normal,
+                    Base64Image = lineType != PrintLineType.Image ? null : string.IsNullOrEmpty(base64Logo) ? line.Text : base64Logo,
+                    BarcodeSystem = barcodeSystem,
+                    BarcodeCharacterPosition = line.BCPos,
+                };
+            }).ToList()).ToList();
+        }
     }
 }
