@@ -7,10 +7,15 @@ using System.Threading.Tasks;
 using Infrastructure.Devices.Printer.Base;
 using MelriVik.Omni.Domain.DataModel.Base.Printer;
 using MelriVik.Omni.Domain.DataModel.Pos.Replication;
+using MelriVik.Omni.Domain.DataModel.Pos.TenderTypes;
+using MelriVik.Omni.Domain.DataModel.Pos.Transactions;
+using MelriVik.Omni.Domain.Services.Pos.TenderTypes;
+using MelriVik.Omni.Domain.Services.Pos.Transactions;
 using MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.LoyaltyContacts;
 using MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Recommendations;
 using MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Replication;
 using MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Terminals;
+using MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Transactions;
 using Newtonsoft.Json;
 using Plugin.Settings;
 
@@ -29,7 +34,7 @@ public static class Program
             case "print":
                 return await Print(args[1], args[2], args[3]);
             case "service":
-                return Service(args[1]);
+                return Service(args[1], args.ElementAtOrDefault(2));
             default:
                 Console.Error.WriteLine("usage: see README.md");
                 return 1;
@@ -39,7 +44,7 @@ public static class Program
     /// <summary>
     /// The back-office client as the POS uses it: replicate items page by page, look a contact up by card.
     /// </summary>
-    private static int Service(string serviceUrl)
+    private static int Service(string serviceUrl, string transactionFile)
     {
         CrossSettings.Current.AddOrUpdateValue("ServiceUrl", serviceUrl);
         var replication = new ReplicationRepository();
@@ -63,7 +68,38 @@ public static class Program
         }
         var terminals = new TerminalRepository();
         Console.WriteLine($"Registration: '{terminals.Registration("P0001", "device-1", TerminalRepository.AppType.Pos)}', last receipt {terminals.GetLastReceiptID("P0001")}");
+        if (transactionFile == null)
+        {
+            return 0;
+        }
+
+        // The POS's own parts: its local store of the transaction and its tender types.
+        var transactions = new TransactionRepository();
+        var local = new LocalTransactions();
+        var calculated = transactions.RetailTransactionCalc(JsonConvert.DeserializeObject<RetailTransaction>(File.ReadAllText(transactionFile)), local).Transaction;
+        Console.WriteLine($"Calculated {calculated.Id}: gross {calculated.GrossAmount}, paid {calculated.PaymentAmount}, balance {calculated.BalanceAmount}");
+        var posted = transactions.TransactionPostPreCalc(calculated, local, new TenderTypes()).Transaction;
+        Console.WriteLine($"Posted {posted.Id} as receipt {posted.ReceiptNumber}");
+        foreach (var line in transactions.PrintXZReport("S0001", "P0001", "101", true))
+        {
+            Console.WriteLine($"X report {line.LineType}: {(line.LineType == PrintLineType.Image ? $"logo of {line.Base64Image.Length} Base64 characters" : line.Text)}");
+        }
         return 0;
+    }
+
+    private class LocalTransactions : ILocalTransactionRepository
+    {
+        public void RecoverRetailTransaction(RetailTransaction retailTransaction)
+        {
+        }
+    }
+
+    private class TenderTypes : ITenderTypeRepository
+    {
+        public TenderType GetTenderType(TenderTypeFunction function, bool foreignCurrency, string storeId, bool defaultType)
+        {
+            return new TenderType { Id = "1", Name = TenderTypeName.Cash, Function = function };
+        }
     }
 
     private static async Task<int> Print(string kind, string address, string receiptFile)
