@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Android.Content;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
@@ -56,5 +57,33 @@ public static class NetsHost
             }
         }
         return 0;
+    }
+}
+
+public static class PointHost
+{
+    /// <summary>
+    /// point HOST MAIN_PORT SECONDARY_PORT REQUEST.xml [--secondary] [--key BASE64]: sends the request
+    /// through the plug-in and prints the reply.
+    /// </summary>
+    public static async System.Threading.Tasks.Task<int> Run(string[] args)
+    {
+        var settings = new HostSettings();
+        settings.Values[SettingType.HostIp] = args[0];
+        settings.Values[SettingType.PortNumber] = args[1];
+        settings.Values[SettingType.SecondaryPortNumber] = args[2];
+        settings.Values[SettingType.SocketTimeout] = "5";
+        var key = Array.IndexOf(args, "--key");
+        var point = new MelveDex.Plugin.Ixdara.Point.Standard.IxdaraPoint(settings, new HostLog()) { SymmetricKey = key >= 0 ? args[key + 1] : null };
+        try
+        {
+            Console.WriteLine(await point.SendAsync(System.Xml.Linq.XDocument.Load(args[3]), args.Contains("--secondary")));
+            return 0;
+        }
+        catch (MelveDex.Domain.ExternalAccessoryManagement.EAException ex)
+        {
+            Console.WriteLine($"{ex.ErrorCode}: {ex.Message}");
+            return 2;
+        }
     }
 }

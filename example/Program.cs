@@ -33,6 +33,8 @@ public static class Program
         {
             case "print":
                 return await Print(args[1], args[2], args[3]);
+            case "point":
+                return await PointHost.Run(args[1..]);
             case "nets":
                 return NetsHost.Run(args.Skip(1).ToList());
             case "service":
