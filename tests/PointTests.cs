@@ -19,7 +19,7 @@ public class PointTests : ILogService, IDisposable
     private readonly PointTerminal terminal = new PointTerminal(0, 0, Key);
     private readonly List<string> log = new List<string>();
 
-    public void Log(LoggingLevel level, string message)
+    void ILogService.Log(LoggingLevel level, string message)
     {
         lock (log) log.Add(message);
     }

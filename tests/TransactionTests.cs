@@ -27,9 +27,9 @@ public class TransactionTests : ILocalTransactionRepository, ITenderTypeReposito
         this.fixture = fixture;
     }
 
-    public void RecoverRetailTransaction(RetailTransaction retailTransaction) => recovered++;
+    void ILocalTransactionRepository.RecoverRetailTransaction(RetailTransaction retailTransaction) => recovered++;
 
-    public TenderType GetTenderType(TenderTypeFunction function, bool foreignCurrency, string storeId, bool defaultType) =>
+    TenderType ITenderTypeRepository.GetTenderType(TenderTypeFunction function, bool foreignCurrency, string storeId, bool defaultType) =>
         new TenderType { Id = "T-" + storeId, Name = TenderTypeName.Cash, Function = function };
 
     private JObject LastRequest(string operation) => fixture.Service.Requests.Last(r => r.Operation == operation).Parameters;

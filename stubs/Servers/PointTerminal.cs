@@ -27,11 +27,14 @@ namespace Stubs.Servers
             this.keyBase64 = keyBase64;
             main = new TcpListener(IPAddress.Loopback, mainPort);
             secondary = new TcpListener(IPAddress.Loopback, secondaryPort);
-            foreach (var listener in new[] { main, secondary })
+            main.Start();
+            secondary.Start();
+            Loopback.Accept(main, client => Serve(client, true));
+            Loopback.Accept(secondary, client =>
             {
-                listener.Start();
-                new Thread(() => Accept(listener)) { IsBackground = true }.Start();
-            }
+                Interlocked.Increment(ref secondaryConnections);
+                Serve(client, false);
+            });
         }
 
         public int MainPort => ((IPEndPoint)main.LocalEndpoint).Port;
@@ -50,27 +53,6 @@ namespace Stubs.Servers
         {
             main.Stop();
             secondary.Stop();
-        }
-
-        private void Accept(TcpListener listener)
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = listener.AcceptTcpClient();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                if (listener == secondary)
-                {
-                    Interlocked.Increment(ref secondaryConnections);
-                }
-                new Thread(() => Serve(client, listener == main)) { IsBackground = true }.Start();
-            }
         }
 
         private void Serve(TcpClient client, bool isMain)

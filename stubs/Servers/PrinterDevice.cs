@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace Stubs.Servers
 {
@@ -20,7 +19,7 @@ namespace Stubs.Servers
             this.output = output;
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
-            new Thread(Accept) { IsBackground = true }.Start();
+            Loopback.Accept(listener, Serve);
         }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -39,24 +38,6 @@ namespace Stubs.Servers
         public void Dispose()
         {
             listener.Stop();
-        }
-
-        // Dedicated threads, so that replies never wait for a busy thread pool.
-        private void Accept()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = listener.AcceptTcpClient();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                new Thread(() => Serve(client)) { IsBackground = true }.Start();
-            }
         }
 
         private void Serve(TcpClient client)
