@@ -42,8 +42,6 @@ namespace Android.Bluetooth
             this.device = device;
         }
 
-        public bool IsConnected => client?.Connected == true;
-        public Stream InputStream => client.GetStream();
         public Stream OutputStream => client.GetStream();
 
         /// <summary>Throws IOException where no device answers at the address.</summary>

@@ -44,14 +44,11 @@ namespace Epson.Epos2
         private Stream stream;
         private IDisposable connection;
 
+        /// <summary>The printer series and language codes; one command set serves them all here.</summary>
         public Printer(int series, int lang, Context context)
         {
-            Series = series;
-            Lang = lang;
         }
 
-        public int Series { get; }
-        public int Lang { get; }
         public bool Connected => stream != null;
 
         public void Connect(string target, int timeout)

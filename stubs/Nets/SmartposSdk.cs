@@ -129,12 +129,11 @@ namespace EU.Nets.Lab.Smartpos.Sdk.Utility.Printer
 
     public class Empty : Line
     {
+        /// <summary>A blank line; its height in dots is not shown.</summary>
         public Empty(int height)
         {
-            Height = height;
         }
 
-        public int Height { get; }
         public override string Text => "";
     }
 

@@ -115,8 +115,6 @@ namespace Zebra.Sdk.Graphics
         }
 
         public Bitmap Bitmap { get; }
-        public int Width => Bitmap.Width;
-        public int Height => Bitmap.Height;
     }
 
     public static class ZebraImageFactory
