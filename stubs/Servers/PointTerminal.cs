@@ -79,11 +79,11 @@ namespace Stubs.Servers
                         }
                         text.Clear();
                         Output.WriteLine($"{(isMain ? "MAIN" : "SEC")} request: {request}");
+                        var reply = Answer(request).ToString();
                         if (isMain)
                         {
                             Thread.Sleep(ReplyDelay);
                         }
-                        var reply = Answer(request).ToString();
                         Output.WriteLine($"{(isMain ? "MAIN" : "SEC")} reply: {reply}");
                         stream.Write(Encoding.UTF8.GetBytes(reply));
                     }
