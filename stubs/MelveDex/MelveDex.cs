@@ -2,7 +2,9 @@
 // response types, enums, exceptions, Logger and MelveDexTcpClient that the plug-ins use.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using MelveDex.Domain;
 using MelveDex.Domain.ExternalAccessoryManagement;
@@ -228,11 +230,16 @@ namespace MelveDex.Core
         }
     }
 
-    /// <summary>A TCP client whose Connect completes, connected or not, and logs a failure.</summary>
+    /// <summary>
+    /// A TCP client whose Connect completes, connected or not, and logs a failure. Close makes a read
+    /// still pending on its stream fail, rather than end as if the peer had closed.
+    /// </summary>
     public class MelveDexTcpClient
     {
         private readonly Logger logger;
         private readonly TcpClient client = new TcpClient();
+        private ClientStream stream;
+        private bool closed;
 
         public MelveDexTcpClient(Logger logger)
         {
@@ -255,13 +262,40 @@ namespace MelveDex.Core
 
         public NetworkStream GetStream()
         {
-            return client.GetStream();
+            return stream ??= new ClientStream(this);
         }
 
         public Task Close()
         {
+            closed = true;
+            stream?.Dispose();
             client.Close();
             return Task.CompletedTask;
+        }
+
+        private class ClientStream : NetworkStream
+        {
+            private readonly MelveDexTcpClient owner;
+
+            public ClientStream(MelveDexTcpClient owner) : base(owner.client.Client, false)
+            {
+                this.owner = owner;
+            }
+
+            public override async ValueTask<int> ReadAsync(Memory<byte> buffer, CancellationToken cancellationToken = default)
+            {
+                var count = await base.ReadAsync(buffer, cancellationToken);
+                if (count == 0 && owner.closed)
+                {
+                    throw new IOException("The connection was closed during the read");
+                }
+                return count;
+            }
+
+            public override Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
+            {
+                return ReadAsync(buffer.AsMemory(offset, count), cancellationToken).AsTask();
+            }
         }
     }
 }
