@@ -1,4 +1,3 @@
-using System.Linq;
 using Android.Content;
 using EU.Nets.Lab.Smartpos.Sdk.Payload;
 using MelveDex.Domain;
@@ -44,7 +43,7 @@ namespace MelveDex.Plugin.Nets.SmartPOS
             {
                 return;
             }
-            var lines = result.Receipt.Select(line => new ReceiptLine { Line = line }).ToList();
+            var lines = ResponseHandler.ReceiptLines(result);
             if (lastTransaction)
             {
                 lines.Insert(0, new ReceiptLine { Line = "COPY", TextWeight = TextWeight.Bold });

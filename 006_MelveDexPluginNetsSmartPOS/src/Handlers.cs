@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using EU.Nets.Lab.Smartpos.Sdk.Payload;
@@ -86,8 +87,16 @@ namespace MelveDex.Plugin.Nets.SmartPOS
                 MaskedPan = result.MaskedPan,
                 SignatureRequired = signatureRequired && result.Approved,
                 IsLastTransaction = lastTransaction,
-                ReceiptLines = result.Receipt.Select(line => new ReceiptLine { Line = line }).ToList(),
+                ReceiptLines = ReceiptLines(result),
             };
+        }
+
+        /// <summary>
+        /// The result's receipt, a plain line for each of its lines.
+        /// </summary>
+        public static List<ReceiptLine> ReceiptLines(IResultPayload result)
+        {
+            return result.Receipt.Select(line => new ReceiptLine { Line = line }).ToList();
         }
     }
 
