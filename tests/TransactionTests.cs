@@ -127,7 +127,8 @@ public class TransactionTests : ILocalTransactionRepository, ITenderTypeReposito
 
         var raw = Assert.Single(repository.PrintBuffer("S0001", "P0001", "T2"));
         Assert.Equal(new[] { PrintLineType.Image, PrintLineType.Text, PrintLineType.LineFeed }, raw.Select(l => l.LineType));
-        Assert.Equal(mediaLogo, raw[0].Base64Image);
+        Assert.Equal(report[0].Base64Image, raw[0].Base64Image);
+        Assert.Equal(report[0].Base64Image, Assert.Single(repository.PrintBuffer("S0001", "P0001", "T3"))[0].Base64Image);
     }
 
     [Theory]

@@ -98,8 +98,9 @@ namespace Stubs.Servers
                 ["EmailReceipt"] = p => true,
                 ["PrintBuffer"] = p => data["PrintBuffers"][(string)p["transactionNumber"]] ?? throw new KeyNotFoundException($"No print buffer for {p["transactionNumber"]}"),
                 ["CustomerGetByCustomerId"] = p => Find("Customers", ("Id", p["customerId"])),
-                ["ImagePrinterLogoGetByStoreId"] = p => Find("Images", ("StoreId", p["storeId"])),
-                ["ImageGetByMediaId"] = p => Find("Images", ("Id", p["id"])),
+                // The image service answers null where it has no image.
+                ["ImagePrinterLogoGetByStoreId"] = p => Table("Images").FirstOrDefault(i => Equal(i["StoreId"], p["storeId"])),
+                ["ImageGetByMediaId"] = p => Table("Images").FirstOrDefault(i => Equal(i["Id"], p["id"])),
             };
             foreach (var table in ((JObject)data["Replication"]).Properties())
             {

@@ -27,6 +27,8 @@ namespace MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Transactions
     {
         private static string base64Logo;
         private static string logoMediaId;
+        private static string storeLogo;
+        private static string logoStoreId;
 
         public RetailTransactionActionResult CalculateRefundTransaction(RetailTransaction retailTransaction, ILocalTransactionRepository localTransactionRepository)
         {
@@ -153,21 +155,22 @@ namespace MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Transactions
             var logoPrintLine = receiptLines.FirstOrDefault(x => x.LineType == PrintLineType.Image);
             if (logoPrintLine != null && (string.IsNullOrEmpty(logoPrintLine.Base64Image) || logoPrintLine.Base64Image == "0"))
             {
-                // The logo is cached in a static field shared by every instance, so it is fetched
-                // by store only once per process. If the fetch returns null, nothing is cached and
-                // the next call tries again.
-                if (string.IsNullOrEmpty(base64Logo))
+                // The store logo is cached in static fields shared by every instance, apart from the
+                // media-id logo, so it is fetched again only when the store changes. If the fetch
+                // returns null, nothing is cached and the next call tries again.
+                if (string.IsNullOrEmpty(storeLogo) || logoStoreId != storeId)
                 {
                     var logo = new Images.ImagePosRepository().ImagePrinterLogoGetByStoreId(storeId, new ImageSize(500, 500));
                     if (logo != null)
                     {
-                        base64Logo = logo.Image;
+                        storeLogo = logo.Image;
+                        logoStoreId = storeId;
                         logoPrintLine.Base64Image = logo.Image;
                     }
                 }
                 else
                 {
-                    logoPrintLine.Base64Image = base64Logo;
+                    logoPrintLine.Base64Image = storeLogo;
                 }
             }
         }
@@ -327,7 +330,7 @@ namespace MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Transactions
                         if (string.IsNullOrEmpty(base64Logo) || logoMediaId != mediaId)
                         {
                             var logo = new Images.ImagePosRepository().ImageGetByMediaId(mediaId, new ImageSize(500, 500));
-                            base64Logo = logo.Image;
+                            base64Logo = logo?.Image;
                             logoMediaId = mediaId;
                         }
 
