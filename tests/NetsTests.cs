@@ -90,7 +90,7 @@ public class NetsTests
         };
 
         Assert.True(await management.PrinterService.PrintAsync(lines));
-        Assert.Equal("[40 bold] Large\n[32] XL\n[18] Small\n\n[24] Normal\n--- cut ---\n", terminalPrinter.ToString().Replace("\r\n", "\n"));
+        Assert.Equal("[40 bold] Large\n[48] XL\n[18] Small\n\n[24] Normal\n--- cut ---\n", terminalPrinter.ToString().Replace("\r\n", "\n"));
         Assert.False(await management.PrinterService.PrintAsync(null));
     }
 }

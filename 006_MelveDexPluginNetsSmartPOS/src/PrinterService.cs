@@ -40,11 +40,18 @@ namespace MelveDex.Plugin.Nets.SmartPOS
 
         internal void PrintReceipt(Page receipt)
         {
-            // A new printer object is made for each receipt and freed after printing.
+            // A new printer object is made for each receipt and freed after printing, even when
+            // printing fails.
             PrinterUtility printer = new PrinterUtility();
-            printer.AddPage(receipt);
-            printer.Print(true);
-            printer.Free();
+            try
+            {
+                printer.AddPage(receipt);
+                printer.Print(true);
+            }
+            finally
+            {
+                printer.Free();
+            }
         }
 
         private static Page CreateReceipt(List<ReceiptLine> printBuffer)
@@ -77,7 +84,7 @@ namespace MelveDex.Plugin.Nets.SmartPOS
                 case TextSize.Large:
                     return 40;
                 case TextSize.XL:
-                    return 32;
+                    return 48;
                 case TextSize.Small:
                     return 18;
                 default:
