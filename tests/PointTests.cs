@@ -83,10 +83,11 @@ public class PointTests : ILogService, IDisposable
     }
 
     [Fact]
-    public async Task CancellingAPendingMainReadIsACommunicationFailure()
+    public async Task CancellingAPendingMainReadIsACommunicationFailureAndWithoutOneDoesNothing()
     {
         terminal.ReplyDelay = 3000;
         var point = Point(terminal.MainPort, terminal.SecondaryPort);
+        point.CancelMainPort();
 
         var pending = point.SendAsync(Request("PAYMENT", "CAPTURE"), false);
         for (var i = 0; i < 100 && terminal.Requests.Count == 0; i++)
@@ -96,6 +97,7 @@ public class PointTests : ILogService, IDisposable
         point.CancelMainPort();
 
         Assert.Equal(EAException.EAErrorCode.CommunicationFailure, (await Assert.ThrowsAsync<EAException>(() => pending)).ErrorCode);
+        point.CancelMainPort();
     }
 
     [Fact]

@@ -51,7 +51,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
 
         public void ForceDisconnectMainPort()
         {
-            cts.Cancel();
+            cts?.Cancel();
         }
 
         public async Task<XDocument> ProcessRequestAsync(XDocument request, bool useSecondaryPort)
@@ -63,7 +63,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
             PluginLogger.Log(LoggingLevel.Info, $"UseSecondaryPort={useSecondaryPort}; DisconnectOnExit={disconnectOnExit}");
 
             // A new source is created for every main request, and ForceDisconnectMainPort cancels
-            // whichever one was stored last.
+            // it while the request runs; it is disposed and cleared when the request ends.
             if (!useSecondaryPort)
                 cts = new CancellationTokenSource();
 
@@ -156,6 +156,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                 if (!useSecondaryPort && cts != null)
                 {
                     cts.Dispose();
+                    cts = null;
                 }
             }
         }
@@ -231,7 +232,8 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                 tcpClient = new MelveDexTcpClient(PluginLogger.GetLogHandle());
                 var connect = tcpClient?.Connect(hostIP, portNumber);
                 // The timeout setting is in seconds, so a value of 30 waits 30000 ms. When the
-                // delay wins, the connect task is left running and a timeout error is raised.
+                // delay wins, the client is closed, which ends the connect, and a timeout error is
+                // raised.
                 var completed = await Task.WhenAny(connect, Task.Delay(settings.GetValueInt(SettingType.SocketTimeout) * 1000));
                 if (connect == completed)
                 {
@@ -240,6 +242,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                     if ( tcpClient?.Connected == false) 
                     {
                         PluginLogger.Log(LoggingLevel.Error, $"Could not connect to terminal on secondary port {portNumber}");
+                        await tcpClient.Close();
                         throw new EAException(EAException.EAErrorCode.ConnectionFailure, "Could not establish connection with the terminal");
                     }
                     return true;
@@ -247,6 +250,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                 else
                 {
                     PluginLogger.Log(LoggingLevel.Error, "Socket connection timed out");
+                    await tcpClient.Close();
                     throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out");
                 }
             }
@@ -273,6 +277,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                     if (!tcpClientMain.Connected)
                     {
                         PluginLogger.Log(LoggingLevel.Error, $"Could not connect to terminal");
+                        await tcpClientMain.Close();
                         throw new EAException(EAException.EAErrorCode.ConnectionFailure, "Could not establish connection with the terminal");
                     }
                     return true;
@@ -280,6 +285,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                 else
                 {
                     PluginLogger.Log(LoggingLevel.Error, "Socket connection timed out");
+                    await tcpClientMain.Close();
                     throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out");
                 }
             }
