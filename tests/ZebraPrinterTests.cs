@@ -53,7 +53,7 @@ public class ZebraPrinterTests
         Assert.Contains("^XA^POI^LL2^FO0,0^XZ^XA^FO280,0^GFA,4,4,2,FFFFFFFF^FS^XZ", received);
         Assert.Contains("^XA^POI^CI28^LL40^FO1,10^AAN,0,20^FDBig^FS^XZ", received);
         Assert.Contains("^XA^POI^LL30^FO1,10^AAN,15,12^FDBold^FS^FO2,11^AAN,15,12^FDBold^FS^XZ", received);
-        Assert.Contains("^XA^POI^FO132,10^BY2,2^LL100^B3N,N,60,Y,N^FD0001000123^FS^XZ~HS", received);
+        Assert.Contains("^XA^POI^FO145,10^BY2,2^LL100^BCN,60,Y,N,N^FD0001000123^FS^XZ~HS", received);
         Assert.EndsWith(LineFeed, received);
     }
 
@@ -74,8 +74,8 @@ public class ZebraPrinterTests
     }
 
     [Theory]
-    [InlineData(BarcodeSystem.CODE128, "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123", "^FO80,10^BY1,2^LL90^B3N,N,50,Y,N")]
-    [InlineData(BarcodeSystem.EAN13, "5901234123457", "^FO112,10^BY2,2^LL90^BCN,50,Y,N,N")]
+    [InlineData(BarcodeSystem.CODE128, "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123", "^FO106,10^BY1,2^LL90^BCN,50,Y,N,N")]
+    [InlineData(BarcodeSystem.EAN13, "5901234123457", "^FO193,10^BY2,2^LL90^BEN,50,Y,N")]
     [InlineData(BarcodeSystem.QRCODE, "x", "^FO0,10^BY3,2^XZ")]
     public async Task BarcodesShrinkToFitAndAreCentred(BarcodeSystem system, string data, string expected)
     {

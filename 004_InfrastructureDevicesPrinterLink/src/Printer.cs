@@ -43,9 +43,8 @@ namespace Infrastructure.Devices.Printer.LinkOS
             {
                 CheckDeviceConnection();
 
-                // Opens only when already connected; a closed connection is left closed here. The
-                // base printing path then relies on each Print call opening it.
-                if (await IsConnected())
+                // Opens the connection when it is not open yet; an open one is kept.
+                if (!await IsConnected())
                 {
                     Connection.Open();
                 }
@@ -370,19 +369,19 @@ namespace Infrastructure.Devices.Printer.LinkOS
             switch (barcodeSystem)
             {
                 case BarcodeSystem.CODE128:
-                    barcodeHeader += $"^B3N,N,{height},Y,N";
+                    barcodeHeader += $"^BCN,{height},Y,N,N";
                     barcodeHeader += FieldData + text + FieldSeperator;
-                    // The estimated width is 13 modules per character plus 26, times the module
-                    // width. For example, 10 characters at width 2 gives (130 + 26) * 2 = 312
+                    // The estimated width is 11 modules per character plus 33, times the module
+                    // width. For example, 10 characters at width 2 gives (110 + 33) * 2 = 286
                     // dots.
-                    contentWidth = ((text.Length * 13) + 26) * width;
+                    contentWidth = ((text.Length * 11) + 22 + 11) * width;
                     pageHeightStart = $"^LL{(height + 40)}";
                     if (contentWidth > printerPrintWidth)
                     {
                         // Shrinks the module width in proportion and rounds down so the code fits.
                         // If the code is very long this can reach 0.
                         width = (int)Math.Floor(((double)printerPrintWidth / contentWidth) * width);
-                        contentWidth = ((text.Length * 13) + 26) * width;
+                        contentWidth = ((text.Length * 11) + 22 + 11) * width;
                     }
 
                     // Centres horizontally. The label length leaves 40 dots beyond the bar height
@@ -391,16 +390,16 @@ namespace Infrastructure.Devices.Printer.LinkOS
                     break;
 
                 case BarcodeSystem.EAN13:
-                    barcodeHeader += $"^BCN,{height},Y,N,N";
+                    barcodeHeader += $"^BEN,{height},Y,N";
                     barcodeHeader += FieldData + text + FieldSeperator;
-                    // Uses 11 modules per character plus 33, with the same fitting and centring as
-                    // the case above.
-                    contentWidth = ((text.Length * 11) + 22 + 11) * width;
+                    // An EAN-13 code is 95 modules whatever the text, with the same fitting and
+                    // centring as the case above.
+                    contentWidth = 95 * width;
                     pageHeightStart = $"^LL{(height + 40)}";
                     if (contentWidth > printerPrintWidth)
                     {
                         width = (int)Math.Floor(((double)printerPrintWidth / contentWidth) * width);
-                        contentWidth = ((text.Length * 11) + 22 + 11) * width;
+                        contentWidth = 95 * width;
                     }
 
                     firstFieldStart = $"^FO{(printerPrintWidth - contentWidth) / 2},10";
