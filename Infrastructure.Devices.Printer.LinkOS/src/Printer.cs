@@ -166,8 +166,8 @@ namespace Infrastructure.Devices.Printer.LinkOS
             if (!connection.Connected) connection.Open();
             // Asks the printer which command language it is in; waits up to 500 ms for the first
             // byte and 100 ms between bytes of the reply.
-            byte[] configLabel = connection.SendAndWaitForResponse(this.GetBytes("! U1 getvar \"device.languages\"\r\n"), 500, 100, null);
-            string langResponse = Encoding.UTF8.GetString(configLabel, 0, configLabel.Length);
+            byte[] reply = connection.SendAndWaitForResponse(this.GetBytes("! U1 getvar \"device.languages\"\r\n"), 500, 100, null);
+            string langResponse = Encoding.UTF8.GetString(reply, 0, reply.Length);
 
             // A reply containing "line_print" drops through to switching to ZPL. Only a reply
             // containing "zpl" returns early, and any other reply is also treated as needing a
@@ -184,8 +184,8 @@ namespace Infrastructure.Devices.Printer.LinkOS
             // The setvar has no reply of its own, so the language is read back to confirm the
             // switch. If it still lacks "zpl", an ApplicationException is thrown.
             connection.Write(this.GetBytes("! U1 setvar \"device.languages\" \"zpl\"\r\n"));
-            configLabel = connection.SendAndWaitForResponse(this.GetBytes("! U1 getvar \"device.languages\"\r\n"), 500, 100, null);
-            langResponse = Encoding.UTF8.GetString(configLabel, 0, configLabel.Length);
+            reply = connection.SendAndWaitForResponse(this.GetBytes("! U1 getvar \"device.languages\"\r\n"), 500, 100, null);
+            langResponse = Encoding.UTF8.GetString(reply, 0, reply.Length);
 
             if (!langResponse.Contains("zpl"))
             {
@@ -233,18 +233,18 @@ namespace Infrastructure.Devices.Printer.LinkOS
             if (!Connection.Connected) Connection.Open();
             // The ~HI reply is split on commas and its third field is taken as dots per
             // millimetre. Width is that value times the paper size, for example 8 * 72 = 576 dots.
-            byte[] configLabel = Connection.SendAndWaitForResponse(GetBytes("~HI"), 500, 100, null);
-            string configString = Encoding.UTF8.GetString(configLabel, 0, configLabel.Length);
+            byte[] reply = Connection.SendAndWaitForResponse(GetBytes("~HI"), 500, 100, null);
+            string configString = Encoding.UTF8.GetString(reply, 0, reply.Length);
  
             string[] configValues = configString.Split(',');
-            var dpi = Convert.ToInt32(configValues[2]);
-            printerPrintWidth = dpi * paperSizeInMillimeters;
+            var dotsPerMillimeter = Convert.ToInt32(configValues[2]);
+            printerPrintWidth = dotsPerMillimeter * paperSizeInMillimeters;
         }
 
         private string GetNormalText(PrinterConfig printerConfig, string text, FontSize fontSize, FontType fontType)
         {
             string printString;
-            string pageWidthStart = "^CI28";
+            string encodingStart = "^CI28";
             string pageHeightStart = "^LL30";
             string firstFieldStart = "^FO1,10";
             string secondFieldStart = "^FO2,11";
@@ -268,7 +268,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
                         // Bold is drawn as the same text twice, offset by one dot in x and y. The
                         // first label maps font Z to the configured font with ^CW.
                         printString = "^XA^POI" + $"^CWZ,{split[0]}^FS^XZ" +
-                                      "^XA^POI" + pageWidthStart + pageHeightStart + firstFieldStart +
+                                      "^XA^POI" + encodingStart + pageHeightStart + firstFieldStart +
                                       $"^AZN,{split[1]},{split[2]}" + FieldData + text + FieldSeperator +
                                       secondFieldStart + $"^AZN,{split[1]},{split[2]}" + FieldData + text + "^FS^XZ";
                         return printString;
@@ -282,7 +282,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
                         if (split.Length == 3)
                         {
                             printString = "^XA^POI" + $"^CWZ,{split[0]}^FS^XZ" +
-                                               "^XA^POI" + pageWidthStart + pageHeightStart + firstFieldStart + $"^AZN,{split[1]},{split[2]}" + FieldData + text + "^FS^XZ";
+                                               "^XA^POI" + encodingStart + pageHeightStart + firstFieldStart + $"^AZN,{split[1]},{split[2]}" + FieldData + text + "^FS^XZ";
                             return printString;
                         }
                     }
@@ -296,7 +296,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
                             // The high size sends ^CW inside the same label instead of a separate
                             // one, and uses a 40-dot label length.
                             printString = "^XA^POI" + $"^CWZ,{split[0]}" + FieldSeperator +
-                                          pageWidthStart + $"{pageHeightStart}{firstFieldStart}^AZN,{split[1]},{split[2]}" + FieldData + text + "^FS^XZ";
+                                          encodingStart + $"{pageHeightStart}{firstFieldStart}^AZN,{split[1]},{split[2]}" + FieldData + text + "^FS^XZ";
                             return printString;
                         }
                     }
@@ -350,7 +350,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
             }
             else if (fontType == FontType.A || fontType == FontType.C)
             {
-                printString = Start + pageWidthStart + pageHeightStart + firstFieldStart + fontStart + FieldData + text + "^FS^XZ";
+                printString = Start + encodingStart + pageHeightStart + firstFieldStart + fontStart + FieldData + text + "^FS^XZ";
             }
             else 
                 printString = string.Empty;
