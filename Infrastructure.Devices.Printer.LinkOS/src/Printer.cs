@@ -50,8 +50,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
                 }
 
                 // allowDisconnect is always passed as true, whatever the caller gave.
-                var receiptResult = await base.PrintReceipt(receipt, true, printerConfig);
-                return receiptResult;
+                return await base.PrintReceipt(receipt, true, printerConfig);
             }
             finally
             {             
@@ -189,8 +188,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
 
             if (!langResponse.Contains("zpl"))
             {
-                string errorMessage2 = "Printer language not set. Not a ZPL printer.";
-                throw new ApplicationException(errorMessage2);
+                throw new ApplicationException("Printer language not set. Not a ZPL printer.");
             }
         }
         protected void PostPrintCheckStatus(Connection connection)
@@ -209,8 +207,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
             // counts as a print error.
             if (!printerStatus.isReadyToPrint)
             {
-                string errorString = "Error during print. Printer status: " + printerStatus.ToString();
-                throw new ApplicationException(errorString);
+                throw new ApplicationException("Error during print. Printer status: " + printerStatus.ToString());
             }
         }
         protected void PreCheckPrinterStatus(Connection connection)
@@ -220,8 +217,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
 
             if (!printerStatus.isReadyToPrint)
             {
-                string errorString = "Unable to print. Printer is " + printerStatus.ToString();
-                throw new ApplicationException(errorString);
+                throw new ApplicationException("Unable to print. Printer is " + printerStatus.ToString());
             }
         }
         protected void CheckPrinterResolution()
@@ -438,9 +434,7 @@ namespace Infrastructure.Devices.Printer.LinkOS
 
         private string QRCode(string text)
         {
-            string PrintStringProd = "^XA^LL300^FO70,10^BQ,2,10^FDQA," + text + "^FS^XZ";
-
-            return PrintStringProd;
+            return "^XA^LL300^FO70,10^BQ,2,10^FDQA," + text + "^FS^XZ";
         }
 
         protected string[] FontFromConfig(string config)
@@ -451,11 +445,9 @@ namespace Infrastructure.Devices.Printer.LinkOS
 
         protected byte[] GetBytes(string str)
         {
-            byte[] bytes = new byte[str.Length];
             // Bytes are UTF-8, which matches ^CI28 in text labels. Non-ASCII text yields more
             // bytes than characters.
-            bytes = Encoding.UTF8.GetBytes(str);
-            return bytes;
+            return Encoding.UTF8.GetBytes(str);
         }
 
     }
