@@ -505,7 +505,7 @@ namespace MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Transactions
                 EFTAuthCode = tenderLine.Payment.AuthenticationCode,
                 EFTAuthStatus = tenderLine.Payment.AuthorizationStatus == AuthorizationStatus.VoidFailed ||
                                 tenderLine.Payment.AuthorizationStatus == AuthorizationStatus.VoidSucceeded
-                                    ? (EFTAuthorizationStatus)99
+                                    ? EFTAuthorizationStatus.Voided
                                     : (EFTAuthorizationStatus)tenderLine.Payment.AuthorizationStatus,
                 EFTCardName = tenderLine.Payment.CardType,
                 EFTCardNumber = tenderLine.Payment.CardNumber,
