@@ -555,7 +555,7 @@ namespace MelriVik.Omni.Infrastructure.Data.Omniservice.Pos.Transactions
                 request
             };
 
-            var result = PostData<string>(data, actionName);
+            PostData<string>(data, actionName);
         }
 
         #region Private methods
