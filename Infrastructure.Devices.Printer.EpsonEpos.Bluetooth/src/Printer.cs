@@ -22,9 +22,9 @@ namespace Infrastructure.Devices.Printer.EpsonEpos.Bluetooth
 
             try
             {
-                // The address gets a "BT:" prefix to mark a Bluetooth target; -2 is passed as the
-                // timeout argument.
-                printer.Connect("BT:" + connectionString, -2);
+                // The address gets a "BT:" prefix to mark a Bluetooth target; the SDK's default
+                // is passed as the timeout argument.
+                printer.Connect("BT:" + connectionString, Epson.Epos2.Printer.ParamDefault);
                 return Task.FromResult(true);
             }
             catch (Exception)

@@ -21,9 +21,9 @@ namespace Infrastructure.Devices.Printer.EpsonEpos.Internet
             base.Connect(connectionString);
             try
             {
-                // The address gets a "TCP:" prefix, so pass a bare address. The -2 timeout value
-                // is passed straight to the SDK.
-                printer.Connect("TCP:" + connectionString, -2);
+                // The address gets a "TCP:" prefix, so pass a bare address. The SDK's default
+                // timeout is passed straight to it.
+                printer.Connect("TCP:" + connectionString, Epson.Epos2.Printer.ParamDefault);
                 return Task.FromResult(true);
             }
             catch (Exception)
