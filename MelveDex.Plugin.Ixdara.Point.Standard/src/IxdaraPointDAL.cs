@@ -56,10 +56,10 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
 
         public async Task<XDocument> ProcessRequestAsync(XDocument request, bool useSecondaryPort)
         {
-            var portStream = (useSecondaryPort ? "SEC" : "MAIN");
+            var portName = (useSecondaryPort ? "SEC" : "MAIN");
             var disconnectOnExit = false;
 
-            PluginLogger.Log(LoggingLevel.Trace, $"POINT request({portStream}): \r\n {request}");
+            PluginLogger.Log(LoggingLevel.Trace, $"POINT request({portName}): \r\n {request}");
             PluginLogger.Log(LoggingLevel.Info, $"UseSecondaryPort={useSecondaryPort}; DisconnectOnExit={disconnectOnExit}");
 
             // A new source is created for every main request, and ForceDisconnectMainPort cancels
@@ -105,25 +105,25 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                 }
                 // Secondary-port replies log only RESPONSE_TEXT as a progress line. A missing
                 // element is skipped.
-                if (portStream.Equals("SEC"))
+                if (portName.Equals("SEC"))
                 {
                     var responseMessage = response?.Element("RESPONSE")?.Element("RESPONSE_TEXT")?.Value;
                     if (responseMessage != null)
-                        PluginLogger.Log(LoggingLevel.Trace, "Progress update(" + portStream + "): " + responseMessage);
+                        PluginLogger.Log(LoggingLevel.Trace, "Progress update(" + portName + "): " + responseMessage);
                 }
                 else
-                    PluginLogger.Log(LoggingLevel.Trace, $"POINT response({portStream}): \r\n {response}");
+                    PluginLogger.Log(LoggingLevel.Trace, $"POINT response({portName}): \r\n {response}");
 
                 return response;
             }
             catch (SocketException ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, "Socket failure(" + portStream + ") " + ex.Message);
+                PluginLogger.Log(LoggingLevel.Error, "Socket failure(" + portName + ") " + ex.Message);
                 throw new EAException(EAException.EAErrorCode.ConnectionFailure, "Could not establish connection with the terminal", ex);
             }
             catch (IOException ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, "Network communication failure (" + portStream + ") " + ex.Message);
+                PluginLogger.Log(LoggingLevel.Error, "Network communication failure (" + portName + ") " + ex.Message);
                 throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Connection to the terminal was interrupted", ex);
             }
             catch (ObjectDisposedException ex)
@@ -164,16 +164,16 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
         public async Task<XDocument> ProcessRequestEncryptedAsync(XDocument request, bool useSecondaryPort, 
                                                             ICryptoService cryptoService, string macLabel, string symmetricKey)
         {
-            var portStream = (useSecondaryPort ? "SEC" : "MAIN");
+            var portName = (useSecondaryPort ? "SEC" : "MAIN");
 
-            PluginLogger.Log(LoggingLevel.Trace, $"POINT request to encrypt ({portStream}): \r\n {request}");
+            PluginLogger.Log(LoggingLevel.Trace, $"POINT request to encrypt ({portName}): \r\n {request}");
             var encryptedRequest = EncryptAndWrapMessage(cryptoService, macLabel, symmetricKey, request);
 
             // The wrapped request goes through the same transport, timeouts and error mapping as a
             // plain request.
             var encryptedResponse = await ProcessRequestAsync(encryptedRequest, useSecondaryPort);
             var response = DecryptAndUnwrapMessage(cryptoService, symmetricKey, encryptedResponse);
-            PluginLogger.Log(LoggingLevel.Trace, $"POINT decrypted response ({portStream}): \r\n {response}");
+            PluginLogger.Log(LoggingLevel.Trace, $"POINT decrypted response ({portName}): \r\n {response}");
 
             return response;
         }
