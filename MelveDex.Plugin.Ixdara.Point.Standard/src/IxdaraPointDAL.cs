@@ -17,7 +17,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
         private readonly ISettingsService settings;
         public CancellationTokenSource cts;
 
-        private MelveDexTcpClient tcpClient;
+        private MelveDexTcpClient tcpClientSecondary;
         private MelveDexTcpClient tcpClientMain;
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                 {
                     await ConnectSecondaryAsync();
 
-                    var stream = tcpClient.GetStream();
+                    var stream = tcpClientSecondary.GetStream();
                     WriteRequest(request, stream);
                     response = await ReadResponseAsync(stream);
                 }
@@ -147,10 +147,10 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                 if (disconnectOnExit)
                 {
                     PluginLogger.Log(LoggingLevel.Debug, $"Disconnecting");
-                    if (tcpClient != null && tcpClient.Connected)
+                    if (tcpClientSecondary != null && tcpClientSecondary.Connected)
                     {
-                        await tcpClient.Close();
-                        tcpClient = null;
+                        await tcpClientSecondary.Close();
+                        tcpClientSecondary = null;
                     }
                 }
                 if (!useSecondaryPort && cts != null)
@@ -223,14 +223,14 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
         /// </summary>
         private async Task<bool> ConnectSecondaryAsync()
         {
-            if (tcpClient == null || !tcpClient.Connected)
+            if (tcpClientSecondary == null || !tcpClientSecondary.Connected)
             {
                 PluginLogger.Log(LoggingLevel.Debug, $"In Ixdara.DAL.ConnectSecondaryAsync");
                 var hostIP = settings.GetValueString(SettingType.HostIp);
                 var portNumber = settings.GetValueInt(SettingType.SecondaryPortNumber);
 
-                tcpClient = new MelveDexTcpClient(PluginLogger.GetLogHandle());
-                var connect = tcpClient?.Connect(hostIP, portNumber);
+                tcpClientSecondary = new MelveDexTcpClient(PluginLogger.GetLogHandle());
+                var connect = tcpClientSecondary?.Connect(hostIP, portNumber);
                 // The timeout setting is in seconds, so a value of 30 waits 30000 ms. When the
                 // delay wins, the client is closed, which ends the connect, and a timeout error is
                 // raised.
@@ -239,10 +239,10 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                 {
                     // A finished connect can still leave the client unconnected, so the state is
                     // checked again before it is used.
-                    if ( tcpClient?.Connected == false) 
+                    if ( tcpClientSecondary?.Connected == false) 
                     {
                         PluginLogger.Log(LoggingLevel.Error, $"Could not connect to terminal on secondary port {portNumber}");
-                        await tcpClient.Close();
+                        await tcpClientSecondary.Close();
                         throw new EAException(EAException.EAErrorCode.ConnectionFailure, "Could not establish connection with the terminal");
                     }
                     return true;
@@ -250,7 +250,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                 else
                 {
                     PluginLogger.Log(LoggingLevel.Error, "Socket connection timed out");
-                    await tcpClient.Close();
+                    await tcpClientSecondary.Close();
                     throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out");
                 }
             }
